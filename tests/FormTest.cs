@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using GarneLia;
+using NUnit.Framework;
+
+namespace Tests
+{
+    /// <summary>
+    /// A SearchBar on a shown form, beside a button that takes the focus away from it. Input
+    /// goes through the controls' own On... methods, as the window system's events do.
+    /// </summary>
+    public abstract class FormTest
+    {
+        protected Form form;
+        protected SearchBar bar;
+        protected Button other;
+
+        [SetUp]
+        public void OpenForm()
+        {
+            form = new Form();
+            bar = new SearchBar();
+            other = new Button { Top = 150 };
+            form.Controls.Add(bar);
+            form.Controls.Add(other);
+            form.Show();
+            Pump(100);
+        }
+
+        [TearDown]
+        public void CloseForm()
+        {
+            form.Dispose();
+        }
+
+        protected T Private<T>(string name)
+        {
+            return (T)typeof(SearchBar).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+        }
+
+        protected static void On(Control control, string method, EventArgs args)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { args.GetType() }, null)
+                .Invoke(control, new object[] { args });
+        }
+
+        protected static void Pump(int milliseconds)
+        {
+            WaitFor(() => false, milliseconds);
+        }
+
+        /// <summary>
+        /// Runs the form's messages until the condition holds; false when the time runs out.
+        /// </summary>
+        protected static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                    return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        protected void PickSite(SearchBar.VideoHosts site)
+        {
+            On(Private<Panel>("panelDropdown"), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            ListView list = Private<ListView>("listVideoHost");
+            list.Items[(int)site].Selected = true;
+            On(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+        }
+    }
+}
