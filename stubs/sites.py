@@ -5,7 +5,7 @@ One HTTP proxy on 127.0.0.1 (the program finds it through http_proxy). HTTPS com
 CONNECT and is answered over TLS with the certificate that with-stubs makes. Every answer is
 computed from the request and catalogue.json, in the format of the site it stands for.
 Usage: sites.py FOLDER (holding site.crt and site.key; the port is written to FOLDER/port)."""
-import base64, hashlib, hmac, json, os, re, ssl, sys
+import base64, hashlib, hmac, json, os, re, ssl, sys, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qsl, quote, unquote, urlsplit
 from xml.sax.saxutils import quoteattr
@@ -93,13 +93,83 @@ def suggestions(params, request):
     return 200, "text/javascript", "window.google.ac.h(%s)" % json.dumps([query, [[t, 0, []] for t in titles], {"k": 1}])
 
 
-ROUTES = {
-    ("gdata.youtube.com", "/feeds/api/videos"): youtube_search,
-    ("vimeo.com", "/api/rest/v2"): vimeo_search,
-    ("api.dailymotion.com", "/videos"): dailymotion_search,
-    ("www.veoh.com", "/rest/v2/execute.xml"): veoh_search,
-    ("suggestqueries.google.com", "/complete/search"): suggestions,
-}
+def video(id):
+    return next((v for v in CATALOGUE if v["id"] == id), {"id": id, "title": "", "files": []})
+
+
+def file_urls(id, host):
+    """The addresses of the video's files on a site's file server."""
+    return ["http://%s/videos/%s/%d" % (host, id, n) for n in range(len(video(id)["files"]))]
+
+
+def signature(id, n):
+    return hashlib.sha1(("%s/%s" % (id, n)).encode()).hexdigest()[:16]
+
+
+def youtube_page(params, request):
+    v = video(params.get("v", ""))
+    streams = ",".join("itag=%d\\u0026url=%s\\u0026sig=%s\\u0026quality=q%d" % (
+        n, quote(url + "?ratebypass=yes", safe=""), signature(v["id"], n), n)
+        for n, url in enumerate(file_urls(v["id"], "r1.googlevideo.com")))
+    args = '"url_encoded_fmt_stream_map": "%s", ' % streams if streams else ""
+    return 200, "text/html", ('<html><head><meta name="title" content=%s></head><body><script>var ytplayer = {"args": '
+                              '{%s"video_id": "%s"}};</script><a href="/t?a=1&amp;b=2">Terms</a></body></html>') % (
+        quoteattr(v["title"]), args, v["id"])
+
+
+def vimeo_page(params, request, id):
+    return 200, "text/html", '<div class="player" data-config-url="http://player.vimeo.com/v2/video/%s/config?autoplay=0&amp;byline=0"></div>' % id
+
+
+def vimeo_config(params, request, id):
+    files = dict(zip(["hd", "mobile", "sd"], ({"url": url, "height": 360, "width": 640}
+                                               for url in file_urls(id, "pdl.vimeocdn.com"))))
+    return 200, "application/json", json.dumps({"request": {"files": {"h264": files}}, "video": {"id": id, "title": video(id)["title"]}})
+
+
+def veoh_page(params, request, id):
+    urls = file_urls(id, "content.veoh.com")[:1]
+    details = json.dumps(dict({"permalinkId": id}, **({"previewUrl": urls[0]} if urls else {})), separators=(",", ":"))
+    return 200, "text/html", "<script>var video = %s;</script>" % details.replace("/", "\\/")
+
+
+def dailymotion_page(params, request, id):
+    urls = file_urls(id, "vid2.ec.dmcdn.net")[:1]
+    sequence = json.dumps(dict({"video_id": id}, **({"video_url": quote(urls[0], safe="")} if urls else {}), autoplay=0),
+                          separators=(",", ":"))
+    return 200, "text/html", '<param name="flashvars" value="sequence=%s">' % quote(sequence, safe="")
+
+
+def video_file(params, request, id, n):
+    """The file's body is made from its id and number, and sent at 256 KB a second at most."""
+    kind, size = video(id)["files"][int(n)]
+    if request.url.hostname == "r1.googlevideo.com" and params.get("signature") != signature(id, n):
+        return 403, "text/plain", "signature"
+    pattern = ("%s/%s\n" % (id, n)).encode()
+    body = (pattern * (size // len(pattern) + 1))[:size]
+    request.send_response(200)
+    request.send_header("Content-Type", kind)
+    request.send_header("Content-Length", str(size))
+    request.end_headers()
+    if request.command == "GET":
+        for start in range(0, size, 16384):
+            request.wfile.write(body[start:start + 16384])
+            time.sleep(1 / 16)
+
+
+ROUTES = [
+    ("gdata.youtube.com", "/feeds/api/videos", youtube_search),
+    ("vimeo.com", "/api/rest/v2", vimeo_search),
+    ("api.dailymotion.com", "/videos", dailymotion_search),
+    ("www.veoh.com", "/rest/v2/execute.xml", veoh_search),
+    ("suggestqueries.google.com", "/complete/search", suggestions),
+    ("www.youtube.com", "/watch", youtube_page),
+    ("vimeo.com", r"/(\w+)", vimeo_page),
+    ("player.vimeo.com", r"/v2/video/(\w+)/config", vimeo_config),
+    ("www.veoh.com", r"/watch/(\w+)", veoh_page),
+    ("www.dailymotion.com", r"/video/(\w+)", dailymotion_page),
+    (r"r1.googlevideo.com|pdl.vimeocdn.com|content.veoh.com|vid2.ec.dmcdn.net", r"/videos/(\w+)/(\d+)", video_file),
+]
 
 
 class Proxy(BaseHTTPRequestHandler):
@@ -117,11 +187,16 @@ class Proxy(BaseHTTPRequestHandler):
     def do_GET(self):
         self.url = urlsplit(self.path if self.tunnel is None else "https://" + self.tunnel + self.path)
         self.params = parse_qsl(self.url.query, keep_blank_values=True)
-        route = ROUTES.get((self.url.hostname, self.url.path))
-        if route is None:
-            status, kind, body = 502, "text/plain", "the stand-in does not serve %s" % self.url.hostname
+        for host, path, route in ROUTES:
+            found = re.fullmatch(host, self.url.hostname or "") and re.fullmatch(path, self.url.path)
+            if found:
+                answer = route(dict(self.params), self, *found.groups())
+                break
         else:
-            status, kind, body = route(dict(self.params), self)
+            answer = 502, "text/plain", "the stand-in does not serve %s" % self.url.hostname
+        if answer is None:
+            return
+        status, kind, body = answer
         body = body.encode("utf-8")
         self.send_response(status)
         self.send_header("Content-Type", kind + "; charset=utf-8")

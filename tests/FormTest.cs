@@ -17,6 +17,8 @@ namespace Tests
         protected Form form;
         protected SearchBar bar;
         protected Button other;
+        private SearchFinishedEventArgs finished;
+        private bool started;
 
         [SetUp]
         public void OpenForm()
@@ -28,6 +30,8 @@ namespace Tests
             form.Controls.Add(other);
             form.Show();
             Pump(100);
+            bar.SearchStarted += (s, e) => started = finished == null;
+            bar.SearchFinished += (s, e) => finished = e;
         }
 
         [TearDown]
@@ -66,6 +70,26 @@ namespace Tests
                 Thread.Sleep(10);
             }
             return true;
+        }
+
+        protected SearchFinishedEventArgs Search(SearchBar.VideoHosts site, string query)
+        {
+            PickSite(site);
+            TextBox text = Private<TextBox>("textSearch");
+            text.Text = query;
+            finished = null;
+            On(text, "OnKeyDown", new KeyEventArgs(Keys.Return));
+            return Finished();
+        }
+
+        protected SearchFinishedEventArgs Finished()
+        {
+            Assert.IsTrue(WaitFor(() => finished != null), "SearchFinished");
+            Assert.IsTrue(started, "SearchStarted before SearchFinished");
+            SearchFinishedEventArgs result = finished;
+            finished = null;
+            started = false;
+            return result;
         }
 
         protected void PickSite(SearchBar.VideoHosts site)

@@ -11,35 +11,6 @@ namespace Tests
     /// </summary>
     public class SearchTests : FormTest
     {
-        private SearchFinishedEventArgs finished;
-        private bool started;
-
-        [SetUp]
-        public void Listen()
-        {
-            bar.SearchStarted += (s, e) => started = finished == null;
-            bar.SearchFinished += (s, e) => finished = e;
-        }
-
-        private SearchFinishedEventArgs Search(SearchBar.VideoHosts site, string query)
-        {
-            PickSite(site);
-            TextBox text = Private<TextBox>("textSearch");
-            text.Text = query;
-            finished = null;
-            On(text, "OnKeyDown", new KeyEventArgs(Keys.Return));
-            return Finished();
-        }
-
-        private SearchFinishedEventArgs Finished()
-        {
-            Assert.IsTrue(WaitFor(() => finished != null), "SearchFinished");
-            Assert.IsTrue(started, "SearchStarted before SearchFinished");
-            SearchFinishedEventArgs result = finished;
-            finished = null;
-            return result;
-        }
-
         [TestCase(SearchBar.VideoHosts.YOUTUBE, "https://www.youtube.com/watch?v=cat01", "http://www.youtube.com/v/cat01")]
         [TestCase(SearchBar.VideoHosts.VIMEO, "http://vimeo.com/cat01", "http://player.vimeo.com/video/cat01")]
         [TestCase(SearchBar.VideoHosts.DAILYMOTION, "http://www.dailymotion.com/video/cat01", "http://www.dailymotion.com/embed/video/cat01")]
