@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -23,15 +24,20 @@ namespace Tests
         [SetUp]
         public void OpenForm()
         {
-            form = new Form();
-            bar = new SearchBar();
-            other = new Button { Top = 150 };
-            form.Controls.Add(bar);
-            form.Controls.Add(other);
+            form = CreateForm();
+            bar = form.Controls.OfType<SearchBar>().Single();
             form.Show();
             Pump(100);
             bar.SearchStarted += (s, e) => started = finished == null;
             bar.SearchFinished += (s, e) => finished = e;
+        }
+
+        protected virtual Form CreateForm()
+        {
+            Form plain = new Form();
+            plain.Controls.Add(new SearchBar());
+            plain.Controls.Add(other = new Button { Top = 150 });
+            return plain;
         }
 
         [TearDown]
@@ -42,7 +48,12 @@ namespace Tests
 
         protected T Private<T>(string name)
         {
-            return (T)typeof(SearchBar).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+            return Field<T>(bar, name);
+        }
+
+        protected static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         protected static void On(Control control, string method, EventArgs args)
