@@ -34,7 +34,7 @@ def youtube_search(params, request):
     return 200, "application/json", json.dumps({"apiVersion": "2.1", "data": data})
 
 
-def oauth_signed(request, url, params):
+def oauth_signed(request):
     """Checks the HMAC-SHA1 signature of the request's OAuth header (RFC 5849)."""
     fields = {k: unquote(v) for k, v in re.findall(r'(\w+)="([^"]*)"', request.headers.get("Authorization", ""))}
     fields.pop("realm", None)
@@ -42,15 +42,15 @@ def oauth_signed(request, url, params):
     if signature is None or secret is None:
         return False
     enc = lambda s: quote(s, safe="")
-    pairs = sorted((enc(k), enc(v)) for k, v in params + list(fields.items()))
-    base_url = "%s://%s%s" % (url.scheme, url.netloc.lower(), url.path)
+    pairs = sorted((enc(k), enc(v)) for k, v in request.params + list(fields.items()))
+    base_url = "%s://%s%s" % (request.url.scheme, request.url.netloc.lower(), request.url.path)
     base = "&".join([request.command, enc(base_url), enc("&".join(k + "=" + v for k, v in pairs))])
     digest = hmac.new((enc(secret) + "&").encode(), base.encode(), hashlib.sha1).digest()
     return hmac.compare_digest(base64.b64encode(digest).decode(), signature)
 
 
 def vimeo_search(params, request):
-    if not oauth_signed(request, request.url, request.params):
+    if not oauth_signed(request):
         return 401, "application/json", json.dumps({"stat": "fail", "err": {"code": "401", "msg": "Invalid signature"}})
     found = matches(params.get("query", ""))
     page, size = int(params.get("page", 1)), int(params.get("per_page", 50))
