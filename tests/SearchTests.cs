@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Windows.Forms;
 using GarneLia;
 using NUnit.Framework;
@@ -40,6 +43,7 @@ namespace Tests
             Assert.AreEqual(SearchBar.SearchStats.NO_MORE_RESULTS, Finished().Status);
 
             Assert.AreEqual(SearchBar.SearchStats.NO_MORE_RESULTS, Search(site, "zebra").Status);
+            Assert.AreEqual("Cat in the snow", Search(site, "cat & snow").Result.Videos.Single().Title);
         }
 
         [Test]
@@ -69,22 +73,40 @@ namespace Tests
         }
 
         [Test]
-        public void AFailedRequestEndsInAConnectionError()
+        public void AFailedRequestOrAMalformedAnswerEndsInAnError()
         {
             string proxy = Environment.GetEnvironmentVariable("http_proxy");
             SearchBar.LastWebException = null;
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             try
             {
                 SearchBar.SearchStats status = Search(SearchBar.VideoHosts.DAILYMOTION, "cat").Status;
                 Assert.That(status, Is.AnyOf(SearchBar.SearchStats.NO_INTERNET_CONNECTION, SearchBar.SearchStats.TIMEOUT,
                     SearchBar.SearchStats.UNKNOWN_INTERNET_CONNECTION_ERROR));
                 Assert.IsNotNull(SearchBar.LastWebException);
+
+                // a proxy that answers with a body that is no XML
+                listener.Start();
+                listener.BeginAcceptTcpClient(accepted =>
+                {
+                    using (TcpClient client = listener.EndAcceptTcpClient(accepted))
+                    using (NetworkStream stream = client.GetStream())
+                    {
+                        stream.Read(new byte[4096], 0, 4096);
+                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: 6\r\nConnection: close\r\n\r\nno xml");
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }, null);
+                Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.AreEqual(SearchBar.SearchStats.UNKNOWN_ERROR, Search(SearchBar.VideoHosts.VEOH, "cat").Status);
             }
             finally
             {
+                listener.Stop();
                 Environment.SetEnvironmentVariable("http_proxy", proxy);
             }
+            Assert.AreEqual(SearchBar.SearchStats.OK, Search(SearchBar.VideoHosts.VEOH, "cat").Status, "a new search after the error");
         }
     }
 }

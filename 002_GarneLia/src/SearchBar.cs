@@ -802,24 +802,32 @@ namespace GarneLia
 
             if (!string.IsNullOrEmpty(jsonSource))
             {
-                System.IO.File.WriteAllText(@"D:\pbksayangsayang.txt", jsonSource);
-                switch (state.VideoHost)
+                System.IO.File.WriteAllText(Path.Combine(Path.GetTempPath(), "pbksayangsayang.txt"), jsonSource);
+                try
                 {
-                    case VideoHosts.YOUTUBE:
-                        DeserializeYoutubeJSON(jsonSource);
-                        break;
+                    switch (state.VideoHost)
+                    {
+                        case VideoHosts.YOUTUBE:
+                            DeserializeYoutubeJSON(jsonSource);
+                            break;
 
-                    case VideoHosts.VIMEO:
-                        DeserializeVimeoJSON(jsonSource);
-                        break;
+                        case VideoHosts.VIMEO:
+                            DeserializeVimeoJSON(jsonSource);
+                            break;
 
-                    case VideoHosts.DAILYMOTION:
-                        DeserializeDailymotionJSON(jsonSource);
-                        break;
+                        case VideoHosts.DAILYMOTION:
+                            DeserializeDailymotionJSON(jsonSource);
+                            break;
 
-                    case VideoHosts.VEOH:
-                        DeserializeVeohJSON(jsonSource);
-                        break;
+                        case VideoHosts.VEOH:
+                            DeserializeVeohJSON(jsonSource);
+                            break;
+                    }
+                }
+                catch (Exception)
+                {
+                    //malformed or unexpected answer
+                    RaiseEventSearchFinished(new SearchFinishedEventArgs(SearchStats.UNKNOWN_ERROR, null));
                 }
             }
         }
@@ -865,7 +873,7 @@ namespace GarneLia
         #region Search Web Service for Various Video Host
         private void YoutubeSearch(int page)
         {
-            string url = string.Format(youtubeURI, lastquery, perpage, page);
+            string url = string.Format(youtubeURI, HttpUtility.UrlEncode(lastquery), perpage, page);
 
             HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
 
@@ -886,7 +894,7 @@ namespace GarneLia
 
         private void DailymotionSearch(int page)
         {
-            string url = string.Format(dailymotionURI, lastquery, perpage, page);
+            string url = string.Format(dailymotionURI, HttpUtility.UrlEncode(lastquery), perpage, page);
 
             HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
 
@@ -907,7 +915,7 @@ namespace GarneLia
 
         private void VeohSearch(int page)
         {
-            string url = string.Format(veohURI, lastquery, perpage, page);
+            string url = string.Format(veohURI, HttpUtility.UrlEncode(lastquery), perpage, page);
 
             HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
 
@@ -928,7 +936,7 @@ namespace GarneLia
 
         private void VimeoSearch(int page)
         {
-            string baseUrl = string.Format(vimeoURI, lastquery, perpage, page);
+            string baseUrl = string.Format(vimeoURI, HttpUtility.UrlEncode(lastquery), perpage, page);
 
             Uri uri = new Uri(baseUrl);
             string resource_key = "YOUR_VIMEO_CONSUMER_KEY";
@@ -1109,7 +1117,7 @@ namespace GarneLia
 
         private void DoSuggesting()
         {
-            HttpWebRequest request = WebRequest.Create(suggestUrl + textSearch.Text) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(suggestUrl + HttpUtility.UrlEncode(textSearch.Text)) as HttpWebRequest;
 
             request.Method = "GET";
             request.Host = "suggestqueries.google.com";
@@ -1219,7 +1227,7 @@ namespace GarneLia
             foreach (string l in list)
             {
                 VideoQuality vq = new VideoQuality();
-                vq.DownloadURL = l + "&title=" + TITLE;
+                vq.DownloadURL = l + "&title=" + HttpUtility.UrlEncode(TITLE);
                 vq = Helper.GetVideoInfo(vq);
                 if (vq != null)
                     res.Add(vq);
