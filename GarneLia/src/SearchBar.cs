@@ -68,7 +68,7 @@ namespace GarneLia
         bool IsSuggesting = false;
 
         // searching thread
-        System.Threading.RegisteredWaitHandle reqeustWaitHandle;
+        System.Threading.RegisteredWaitHandle requestWaitHandle;
 
         // downloader
         FileDownloader downloader;
@@ -318,7 +318,7 @@ namespace GarneLia
             }
         }
 
-        private void UserControl1_MouseClick(object sender, MouseEventArgs e)
+        private void SearchBar_MouseClick(object sender, MouseEventArgs e)
         {
             hideDrop();
             hideSuggestion();
@@ -582,11 +582,11 @@ namespace GarneLia
             return sb.ToString();
         }
 
-        private void DeserializeVeohJSON(string jsonSource)
+        private void DeserializeVeohXML(string xmlSource)
         {
-            jsonSource = FormatXml(jsonSource);
+            xmlSource = FormatXml(xmlSource);
             VeohVideo veohSearchResult = null;
-            using (TextReader reader = new StringReader(jsonSource))
+            using (TextReader reader = new StringReader(xmlSource))
             {
                 var serializer = new XmlSerializer(typeof(VeohVideo));
                 veohSearchResult = serializer.Deserialize(reader) as VeohVideo;
@@ -604,7 +604,7 @@ namespace GarneLia
             }
             else
             {
-                s = new SearchResult(veohSearchResult.VideoList.Total, jsonSource, veohSearchResult.VideoList.PerPage, curpage);
+                s = new SearchResult(veohSearchResult.VideoList.Total, xmlSource, veohSearchResult.VideoList.PerPage, curpage);
 
                 string embededURL;
                 Video video;
@@ -760,8 +760,8 @@ namespace GarneLia
                     state.HasBeenAborted = true;
 
                     //close wait handle
-                    if (reqeustWaitHandle != null)
-                        reqeustWaitHandle.Unregister(result.AsyncWaitHandle);
+                    if (requestWaitHandle != null)
+                        requestWaitHandle.Unregister(result.AsyncWaitHandle);
 
                     _lastWebException = ex;
 
@@ -791,8 +791,8 @@ namespace GarneLia
 
                     //close wait handle
 
-                    if (reqeustWaitHandle != null)
-                        reqeustWaitHandle.Unregister(result.AsyncWaitHandle);
+                    if (requestWaitHandle != null)
+                        requestWaitHandle.Unregister(result.AsyncWaitHandle);
 
                     RaiseEventSearchFinished(new SearchFinishedEventArgs(SearchStats.UNKNOWN_ERROR, null));
                 }
@@ -820,7 +820,7 @@ namespace GarneLia
                             break;
 
                         case VideoHosts.VEOH:
-                            DeserializeVeohJSON(jsonSource);
+                            DeserializeVeohXML(jsonSource);
                             break;
                     }
                 }
@@ -866,7 +866,7 @@ namespace GarneLia
             IAsyncResult asyncResult = webRequest.BeginGetResponse(new AsyncCallback(RequestWebServiceFinished), state);
 
             //register timed out callback
-            reqeustWaitHandle = ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(RequestWebServiceTimedOut), state, _requesttimeout, true);
+            requestWaitHandle = ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, new WaitOrTimerCallback(RequestWebServiceTimedOut), state, _requesttimeout, true);
         }
         #endregion
 
@@ -1205,21 +1205,21 @@ namespace GarneLia
                     Link = Helper.GetTxtBtwn(str, "url=", ",url", 0);
                 if (Link == "")
                     Link = Helper.GetTxtBtwn(str, "url=", "\",", 0);
-                String SIGNITURE = Helper.GetTxtBtwn(str, "sig=", "\\u0026", 0);
-                if (SIGNITURE == "")
-                    SIGNITURE = Helper.GetTxtBtwn(str, "sig=", ",sig", 0);
-                if (SIGNITURE == "")
-                    SIGNITURE = Helper.GetTxtBtwn(str, "sig=", "\",", 0);
+                String SIGNATURE = Helper.GetTxtBtwn(str, "sig=", "\\u0026", 0);
+                if (SIGNATURE == "")
+                    SIGNATURE = Helper.GetTxtBtwn(str, "sig=", ",sig", 0);
+                if (SIGNATURE == "")
+                    SIGNATURE = Helper.GetTxtBtwn(str, "sig=", "\",", 0);
                 while (Link.EndsWith(",") || Link.EndsWith(".") || Link.EndsWith("\""))
                     Link = Link.Remove(Link.Length - 1, 1);
-                while (SIGNITURE.EndsWith(",") || SIGNITURE.EndsWith(".") || SIGNITURE.EndsWith("\""))
-                    SIGNITURE = SIGNITURE.Remove(SIGNITURE.Length - 1, 1);
+                while (SIGNATURE.EndsWith(",") || SIGNATURE.EndsWith(".") || SIGNATURE.EndsWith("\""))
+                    SIGNATURE = SIGNATURE.Remove(SIGNATURE.Length - 1, 1);
                 if (string.IsNullOrEmpty(Link))
                 {
                     continue;
                 }
-                if (!string.IsNullOrEmpty(SIGNITURE))
-                    Link = Link + "&signature=" + SIGNITURE;
+                if (!string.IsNullOrEmpty(SIGNATURE))
+                    Link = Link + "&signature=" + SIGNATURE;
                 list.Add(Link);
             }
 
@@ -1612,7 +1612,7 @@ namespace GarneLia
             this.Controls.Add(this.panel1);
             this.Name = "SearchBar";
             this.Size = new System.Drawing.Size(295, 127);
-            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.UserControl1_MouseClick);
+            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.SearchBar_MouseClick);
             this.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.panelDropdown_PreviewKeyDown);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();
