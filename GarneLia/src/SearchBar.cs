@@ -1181,9 +1181,6 @@ namespace GarneLia
             if (VIDEO_TITLE == "") VIDEO_TITLE = Helper.GetTxtBtwn(embededHTML, "&title=", "&", 0);
             VIDEO_TITLE = VIDEO_TITLE.Replace("\\", "").Replace("'", "&#39;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("+", " ");
 
-
-            String TITLE = VIDEO_TITLE;
-
             List<String> list = new List<String>();
 
             //Obtaining Download link
@@ -1227,7 +1224,7 @@ namespace GarneLia
             foreach (string l in list)
             {
                 VideoQuality vq = new VideoQuality();
-                vq.DownloadURL = l + "&title=" + HttpUtility.UrlEncode(TITLE);
+                vq.DownloadURL = l + "&title=" + HttpUtility.UrlEncode(VIDEO_TITLE);
                 vq = Helper.GetVideoInfo(vq);
                 if (vq != null)
                     res.Add(vq);
@@ -1246,8 +1243,7 @@ namespace GarneLia
             string preURL = HttpUtility.HtmlDecode(Helper.GetTxtBtwn(embededHTML, "data-config-url=\"", "\"", 0));
 
             //Obtaining JSON
-            string jsonSource = "";
-            jsonSource = Helper.DownloadWebPage(preURL);
+            string jsonSource = Helper.DownloadWebPage(preURL);
 
             if (!string.IsNullOrEmpty(jsonSource))
             {
